@@ -31,7 +31,7 @@ public class PlayerSlide : MonoBehaviour
     /// Indexed by (int)currentSurface, so it needs one entry per SlideSurface value in the enum's
     /// order.
     /// </summary>
-    private static float[] dustDensity = { 0.9f, 1.3f, 1.7f, 0f, 0.35f, 2.2f, 0.2f, 0.3f, 1f, 0.9f };
+    private static float[] dustDensity = { 0.9f, 1.3f, 1.7f, 0f, 0.35f, 2.2f, 0.2f, 0.3f, 1f, 0.9f, 0f };
     /// <summary>
     /// SurfaceWord returns the first group with a word contained in the name, so group order sets
     /// priority when a name matches several.
@@ -886,9 +886,9 @@ public class PlayerSlide : MonoBehaviour
         // spans. With only front, back and centre it uses the side axis instead. Otherwise it is
         // the centre hit's normal, or up.
         if (amid && cBack && fRight && fLeft)
-            normal = Vector3.Cross(aMid.point - cBack.point, chRight.point - dLeft.point).normalized;
+            normal = Vector3.Cross(aMid.point - bBack.point, chRight.point - dLeft.point).normalized;
         else if (amid && cBack && ray)
-            normal = Vector3.Cross(aMid.point - cBack.point, side).normalized;
+            normal = Vector3.Cross(aMid.point - bBack.point, side).normalized;
         if (normal.y < 0f) normal = -normal; // keep it pointing up
         // Tilt is capped at 35 degrees from up.
         return Vector3.RotateTowards(Vector3.up, normal, 35f * Mathf.Deg2Rad, 0f);

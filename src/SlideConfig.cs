@@ -138,13 +138,13 @@ public class SlideConfig : SyncedConfig2<SlideConfig>
 
     /// <summary>
     /// The four surface arrays have no [SyncedEntryField], so their entries are added to
-    /// EntryContainer by hand in the loop below. Their length of 10 must match the number of
+    /// EntryContainer by hand in the loop below. Their length of 11 must match the number of
     /// SlideSurface names and the rows of the table below.
     /// </summary>
-    public static SyncedEntry<float>[] SurfaceFriction = new SyncedEntry<float>[10];
-    public static SyncedEntry<float>[] SurfaceSlopeGain = new SyncedEntry<float>[10];
-    public static SyncedEntry<float>[] SurfaceEntrySpeed = new SyncedEntry<float>[10];
-    public static SyncedEntry<float>[] SurfaceRoughness = new SyncedEntry<float>[10];
+    public static SyncedEntry<float>[] SurfaceFriction = new SyncedEntry<float>[11];
+    public static SyncedEntry<float>[] SurfaceSlopeGain = new SyncedEntry<float>[11];
+    public static SyncedEntry<float>[] SurfaceEntrySpeed = new SyncedEntry<float>[11];
+    public static SyncedEntry<float>[] SurfaceRoughness = new SyncedEntry<float>[11];
 
     /// <summary>
     /// The key passed to base identifies this synced config, so host and clients must use the same
@@ -337,11 +337,12 @@ public class SlideConfig : SyncedConfig2<SlideConfig>
             { 0.9f, 1.0f, 0.98f, 0.7f },
             { 2.4f, 0.55f, 0.8f, 0.25f },
             { 0.7f, 1.1f, 1.0f, 0.4f },
-            { 2.1f, 0.6f, 0.85f, 1.0f }
+            { 2.1f, 0.6f, 0.85f, 1.0f },
+            { 1.0f, 1.0f, 1.00f, 0.6f }
         };
         // Enum.GetNames returns names in order of their underlying values, and row i of the table
         // is the default for name i. Reordering or renumbering SlideSurface therefore moves the
-        // defaults to other surfaces. More than 10 names throws IndexOutOfRangeException here, and
+        // defaults to other surfaces. More than 11 names throws IndexOutOfRangeException here, and
         // fewer leave the trailing array slots null. Renaming a member changes its
         // "Surface.<Name>" section, so the value saved under the old name is no longer read.
         string[] names = System.Enum.GetNames(typeof(SlideSurface));

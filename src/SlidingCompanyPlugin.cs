@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 [BepInDependency("com.sigurd.csync", "5.0.1")]
 public class SlidingCompanyPlugin : BaseUnityPlugin
 {
-    public static AudioClip[] slideStartSFX = new AudioClip[20], slideLoopSFX = new AudioClip[10], slideLoopFastSFX = new AudioClip[10];
+    public static AudioClip[] slideStartSFX = new AudioClip[20], slideLoopSFX = new AudioClip[11], slideLoopFastSFX = new AudioClip[11];
 
     public static ConfigEntry<Key> DefaultSlideKey, AdditionalSlideKeyBind, BrakeKey, TestSlopesKey;
     public static ConfigEntry<bool> AdditionalSlideKey;
@@ -22,7 +22,7 @@ public class SlidingCompanyPlugin : BaseUnityPlugin
 
     public static AnimationClip slideInAnimation, slideLoopAnimation, slideOutAnimation;
     public static ParticleSystem splinterParticle, grassParticle, sparkParticle, mudParticle;
-    public static ParticleSystem[] dustParticles = new ParticleSystem[10];
+    public static ParticleSystem[] dustParticles = new ParticleSystem[11];
     public static Volume speedVolume;
     public static GameObject testSlopesPrefab;
 
@@ -53,7 +53,7 @@ public class SlidingCompanyPlugin : BaseUnityPlugin
         for (int i = 0; i < slideStartSFX.Length; i++)
             slideStartSFX[i] = bundle.LoadAsset<AudioClip>("SlideStart" + (i + 1).ToString("00"));
 
-        // Arrays are indexed by the surface's enum value, so SlideSurface must keep at most 10
+        // Arrays are indexed by the surface's enum value, so SlideSurface must keep at most 11
         // members with values 0, 1, 2… in declared order, or the slots misalign or overflow.
         for (int i = 0; i < surfaceNames.Length; i++)
         {
