@@ -50,6 +50,9 @@ namespace CSync.Lib
     {
         static readonly Dictionary<string, object> registered = new Dictionary<string, object>();
 
+        // host side: the config registered under a GUID
+        public static object Registered(string guid) => registered.TryGetValue(guid, out object config) ? config : null;
+
         public static void Register<T>(SyncedConfig2<T> config) where T : SyncedConfig2<T>
         {
             if (registered.ContainsKey(config.GUID)) throw new InvalidOperationException($"A config is already registered under {config.GUID}");
