@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using CSync.Lib;
+using GameNetcodeStuff;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -58,6 +59,33 @@ static class Round
         T old = entry.Value;
         entry.Value = value;
         return new Undo(() => entry.Value = old);
+    }
+
+    public static IDisposable Set<T>(BepInEx.Configuration.ConfigEntry<T> entry, T value)
+    {
+        T old = entry.Value;
+        entry.Value = value;
+        return new Undo(() => entry.Value = old);
+    }
+
+    /// <summary>
+    /// Puts a player on a spot facing a heading (degrees from +z) and lets a frame pass.
+    /// </summary>
+    public static void Place(Host host, PlayerControllerB player, Vector3 position, float heading)
+    {
+        player.transform.position = position;
+        player.transform.rotation = Quaternion.Euler(0, heading, 0);
+        host.Frames(1);
+    }
+
+    /// <summary>
+    /// Speed lost over the frames, as a rate per second.
+    /// </summary>
+    public static float Loss(Host host, int frames)
+    {
+        float before = host.Slide.GetSlideSpeed();
+        host.Frames(frames);
+        return (before - host.Slide.GetSlideSpeed()) / (frames * Host.FrameTime);
     }
 
     sealed class Undo : IDisposable

@@ -27,8 +27,10 @@ namespace UnityEngine
             var behaviours = Object.Scene<MonoBehaviour>().Where(b => b.enabled).OrderBy(b => b.Order).ThenBy(b => b.GetInstanceID()).ToArray();
             foreach (var b in behaviours)
                 if (!b.started && Running(b)) { b.started = true; b.Send("Start"); }
+            // A coroutine started in this frame's Update next runs in the following frame.
+            var waiting = coroutines.ToArray();
             foreach (var b in behaviours) if (Running(b)) b.Send("Update");
-            foreach (var c in coroutines.ToArray())
+            foreach (var c in waiting)
                 if (c.owner == null || !Running(c.owner) || !c.Step()) coroutines.Remove(c);
             foreach (var animator in Object.Scene<Animator>()) if (animator.enabled) animator.Evaluate();
             foreach (var b in behaviours) if (Running(b)) b.Send("LateUpdate");
