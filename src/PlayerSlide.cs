@@ -539,7 +539,9 @@ public class PlayerSlide : MonoBehaviour
             {
                 DoorLock door = hit.collider.GetComponentInParent<DoorLock>();
                 if (door == null) continue;
-                if (OpenDoor(door, hit.point == Vector3.zero ? door.transform.position : hit.point, spd) > 0) break;
+                int opened = OpenDoor(door, hit.point == Vector3.zero ? door.transform.position : hit.point, spd);
+                if (opened == 1) velocity *= 1f - SlideConfig.DoorOpenSpeedLoss.Value;
+                if (opened > 0) break;
             }
         }
 

@@ -22,6 +22,7 @@ static class Round
         ConfigFile = Path.Combine(BepInEx.Paths.ConfigPath, "CyveDex.SlidingCompany.cfg");
         Directory.CreateDirectory(BepInEx.Paths.ConfigPath);
         File.WriteAllText(ConfigFile, "[Audio]\nSlideVolume = 0.5\n\n[Hits]\nPlayerHitMode = Tackle\n");
+        new Host();
     }
 
     public static Host New(int players = 1)
