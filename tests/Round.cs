@@ -14,9 +14,10 @@ using Xunit;
 /// </summary>
 static class Round
 {
-    public static readonly string ConfigFile;
+    public static string ConfigFile;
 
-    static Round()
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void LoadOnce()
     {
         BepInEx.Paths.BepInExRootPath = Path.Combine(Path.GetTempPath(), "slidingcompany-tests-" + Guid.NewGuid().ToString("N"));
         ConfigFile = Path.Combine(BepInEx.Paths.ConfigPath, "CyveDex.SlidingCompany.cfg");
