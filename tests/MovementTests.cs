@@ -55,6 +55,9 @@ public class MovementTests
         Assert.Equal(2.4f * 3.5f + 0.25f * 9.6f, loaded, 0.3f);
         var snow = SlideAt(new Vector3(0, 0.01f, 6), 0, h => Host.Box("SnowPatch", "Snow", new Vector3(0, -0.49f, 10), new Vector3(4, 1, 10)));
         Assert.Equal(2.4f * 0.4f, Round.Loss(snow, 10), 0.05f);
+        // from concrete onto snow the grip eases over rather than jumping
+        snow = SlideAt(new Vector3(0, 0.01f, 4.9f), 0, h => Host.Box("SnowPatch", "Snow", new Vector3(0, -0.49f, 10), new Vector3(4, 1, 10)));
+        Assert.InRange(Round.Loss(snow, 15), 2.4f * 0.4f + 0.3f, 2.4f - 0.3f);
     }
 
     [Fact]
