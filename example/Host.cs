@@ -81,11 +81,11 @@ public class Host
 
     static AudioClip Clip(string name) => AudioClip.Create(name, 22050, 1, 44100, false);
 
-    public static BoxCollider Box(string name, string tag, Vector3 center, Vector3 size, Quaternion rotation = default, int layer = 0)
+    public static BoxCollider Box(string name, string tag, Vector3 center, Vector3 size, Quaternion? rotation = null, int layer = 0)
     {
         var box = new GameObject(name) { tag = tag, layer = layer }.AddComponent<BoxCollider>();
         box.transform.position = center;
-        box.transform.rotation = rotation.w == 0 && rotation.x == 0 && rotation.y == 0 && rotation.z == 0 ? Quaternion.identity : rotation;
+        box.transform.rotation = rotation ?? Quaternion.identity;
         box.size = size;
         return box;
     }
