@@ -18,13 +18,13 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
 
-            foreach (var controller in Object.Scene<CharacterController>())
-                foreach (var trigger in Object.Scene<BoxCollider>())
+            foreach (var controller in Object.FindObjectsOfType<CharacterController>())
+                foreach (var trigger in Object.FindObjectsOfType<BoxCollider>())
                     if (trigger.isTrigger && trigger.enabled && controller.enabled && controller.Touches(trigger))
                         foreach (var behaviour in controller.gameObject.components.OfType<MonoBehaviour>().ToArray())
                             if (behaviour.enabled) behaviour.Send("OnTriggerStay", trigger);
 
-            var behaviours = Object.Scene<MonoBehaviour>().Where(b => b.enabled).OrderBy(b => b.Order).ThenBy(b => b.GetInstanceID()).ToArray();
+            var behaviours = Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled).OrderBy(b => b.Order).ThenBy(b => b.GetInstanceID()).ToArray();
             foreach (var b in behaviours)
                 if (!b.started && Running(b)) { b.started = true; b.Send("Start"); }
             // A coroutine started in this frame's Update next runs in the following frame.
@@ -32,7 +32,7 @@ namespace UnityEngine
             foreach (var b in behaviours) if (Running(b)) b.Send("Update");
             foreach (var c in waiting)
                 if (c.owner == null || !Running(c.owner) || !c.Step()) coroutines.Remove(c);
-            foreach (var animator in Object.Scene<Animator>()) if (animator.enabled) animator.Evaluate();
+            foreach (var animator in Object.FindObjectsOfType<Animator>()) if (animator.enabled) animator.Evaluate();
             foreach (var b in behaviours) if (Running(b)) b.Send("LateUpdate");
 
             foreach (var obj in destroyQueue.ToArray()) if (obj is object) obj.DestroyNow();
@@ -178,7 +178,7 @@ namespace UnityEngine
         }
 
         static IEnumerable<BoxCollider> Boxes(int layerMask, QueryTriggerInteraction query, Collider mover) =>
-            Object.Scene<BoxCollider>().Where(b => b.enabled && (layerMask & (1 << b.gameObject.layer)) != 0 &&
+            Object.FindObjectsOfType<BoxCollider>().Where(b => b.enabled && (layerMask & (1 << b.gameObject.layer)) != 0 &&
                 !(b.isTrigger && query == QueryTriggerInteraction.Ignore) &&
                 (mover is null || !b.transform.IsChildOf(mover.transform) && !b.isTrigger && !ignoredLayers.Contains((mover.gameObject.layer, b.gameObject.layer))));
 
