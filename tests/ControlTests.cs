@@ -33,6 +33,7 @@ public class ControlTests
     [InlineData("sprint long over")]
     public void NoSlideStartsAgainstTheRules(string rule)
     {
+        using var slow = rule == "sprint long over" ? Round.Set(SlideConfig.MinStartSpeed, 3f) : null;
         var host = Round.New();
         Host.Sprint(true);
         host.Frames(50);
@@ -43,10 +44,7 @@ public class ControlTests
             case "typing": host.Local.isTypingChat = true; break;
             case "in the air": Action("Jump").SetPressed(true); host.Frames(5); Action("Jump").SetPressed(false); break;
             case "cooling down": Round.Tap(host, Key.LeftCtrl); host.Slide.StopSliding(); break;
-            case "sprint long over":
-                using (Round.Set(SlideConfig.MinStartSpeed, 3f)) { Action("Sprint").SetPressed(false); host.Frames(15); }
-                Action("Sprint").SetPressed(false);
-                break;
+            case "sprint long over": Action("Sprint").SetPressed(false); host.Frames(15); break;
         }
         Round.Tap(host, Key.LeftCtrl);
         Assert.False(host.Slide.sliding);

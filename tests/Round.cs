@@ -56,12 +56,7 @@ static class Round
     /// <summary>
     /// Sets a synced value for one test and puts it back when disposed.
     /// </summary>
-    public static IDisposable Set<T>(SyncedEntry<T> entry, T value)
-    {
-        T old = entry.Value;
-        entry.Value = value;
-        return new Undo(() => entry.Value = old);
-    }
+    public static IDisposable Set<T>(SyncedEntry<T> entry, T value) => Set(entry.Entry, value);
 
     public static IDisposable Set<T>(BepInEx.Configuration.ConfigEntry<T> entry, T value)
     {
