@@ -234,6 +234,13 @@ public class EffectTests
         host.Frames(1);
         Assert.Equal(60f, camera.fieldOfView, 0.001f);
         Assert.Equal(new Vector3(0, 2.2f, 0), camera.transform.localPosition);
+
+        // a new round that ends the player mid-slide takes the blur off too
+        host = Round.New();
+        host.Slide.StartSliding(Vector3.forward * 10f);
+        host.Frames(10);
+        new Host();
+        Assert.Equal(0f, SlidingCompanyPlugin.speedVolume.weight);
     }
 
     [Fact]

@@ -25,6 +25,8 @@ public class LoadTests
         Assert.Equal(0.5f, SlidingCompanyPlugin.SlideVolume.Value);
         Assert.Equal("Knockback", SlideConfig.PlayerHitMode.Value);
         Assert.Equal("Toggle", SlidingCompanyPlugin.SlideMode.Value);
+        // a saved key that nothing binds stays in the file
+        Assert.Contains("RetiredKey = 2", File.ReadAllText(Round.ConfigFile));
     }
 
     [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// Starts each test from Host's round. The plug-in loads once per run, from a fresh config folder holding a
-/// file saved before it loaded.
+/// file saved before it loaded, with a key that nothing binds.
 /// </summary>
 static class Round
 {
@@ -22,7 +22,7 @@ static class Round
         BepInEx.Paths.BepInExRootPath = Path.Combine(Path.GetTempPath(), "slidingcompany-tests-" + Guid.NewGuid().ToString("N"));
         ConfigFile = Path.Combine(BepInEx.Paths.ConfigPath, "CyveDex.SlidingCompany.cfg");
         Directory.CreateDirectory(BepInEx.Paths.ConfigPath);
-        File.WriteAllText(ConfigFile, "[Audio]\nSlideVolume = 0.5\n\n[Hits]\nPlayerHitMode = Tackle\n");
+        File.WriteAllText(ConfigFile, "[Audio]\nSlideVolume = 0.5\n\n[Hits]\nPlayerHitMode = Tackle\nRetiredKey = 2\n");
         new Host();
     }
 

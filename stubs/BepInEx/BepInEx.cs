@@ -228,6 +228,9 @@ namespace BepInEx.Configuration
                     writer.WriteLine();
                 }
             }
+            // Saved values that nothing binds are written back, as BepInEx keeps its orphaned entries.
+            foreach (var orphan in saved.Where(s => !entries.Any(e => e.Definition.Section == s.Key.Item1 && e.Definition.Key == s.Key.Item2)))
+                writer.WriteLine($"[{orphan.Key.Item1}]{writer.NewLine}{writer.NewLine}{orphan.Key.Item2} = {orphan.Value}{writer.NewLine}");
         }
     }
 }
