@@ -203,8 +203,8 @@ namespace BepInEx.Configuration
             var existing = entries.OfType<ConfigEntry<T>>().FirstOrDefault(e => e.Definition.Section == section && e.Definition.Key == key);
             if (existing != null) return existing;
             var entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), defaultValue, configDescription);
-            // A value saved earlier wins over the default.
-            if (saved.TryGetValue((section, key), out string text)) entry.Read(text);
+            // A value saved earlier wins over the default; what stays in saved is what nothing binds.
+            if (saved.Remove((section, key), out string text)) entry.Read(text);
             entries.Add(entry);
             Save();
             return entry;
@@ -229,7 +229,7 @@ namespace BepInEx.Configuration
                 }
             }
             // Saved values that nothing binds are written back, as BepInEx keeps its orphaned entries.
-            foreach (var orphan in saved.Where(s => !entries.Any(e => e.Definition.Section == s.Key.Item1 && e.Definition.Key == s.Key.Item2)))
+            foreach (var orphan in saved)
                 writer.WriteLine($"[{orphan.Key.Item1}]{writer.NewLine}{writer.NewLine}{orphan.Key.Item2} = {orphan.Value}{writer.NewLine}");
         }
     }
