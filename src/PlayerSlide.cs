@@ -876,21 +876,21 @@ public class PlayerSlide : MonoBehaviour
         // travel direction.
         Vector3 travel = lastTravel.sqrMagnitude > 0.01f ? lastTravel.normalized : transform.forward;
         Vector3 side = Vector3.Cross(Vector3.up, travel);
-        bool ray = Physics.Raycast(start, Vector3.down, out RaycastHit cLeft, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
-        bool amid = Physics.Raycast(start + travel * 0.5f, Vector3.down, out RaycastHit aMid, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
-        bool cBack = Physics.Raycast(start - travel * 0.5f, Vector3.down, out RaycastHit bBack, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
-        bool fRight = Physics.Raycast(start + side * 0.35f, Vector3.down, out RaycastHit chRight, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
-        bool fLeft = Physics.Raycast(start - side * 0.35f, Vector3.down, out RaycastHit dLeft, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
-        groundPivot = ray ? cLeft.point : transform.position;
+        bool centre = Physics.Raycast(start, Vector3.down, out RaycastHit centreHit, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
+        bool front = Physics.Raycast(start + travel * 0.5f, Vector3.down, out RaycastHit frontHit, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
+        bool back = Physics.Raycast(start - travel * 0.5f, Vector3.down, out RaycastHit backHit, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
+        bool right = Physics.Raycast(start + side * 0.35f, Vector3.down, out RaycastHit rightHit, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
+        bool left = Physics.Raycast(start - side * 0.35f, Vector3.down, out RaycastHit leftHit, 1.6f, groundMask, QueryTriggerInteraction.Ignore);
+        groundPivot = centre ? centreHit.point : transform.position;
 
-        Vector3 normal = ray ? cLeft.normal : Vector3.up;
+        Vector3 normal = centre ? centreHit.normal : Vector3.up;
         // With all four outer hits, the normal is the cross of the front-back and right-left
         // spans. With only front, back and centre it uses the side axis instead. Otherwise it is
         // the centre hit's normal, or up.
-        if (amid && cBack && fRight && fLeft)
-            normal = Vector3.Cross(aMid.point - bBack.point, chRight.point - dLeft.point).normalized;
-        else if (amid && cBack && ray)
-            normal = Vector3.Cross(aMid.point - bBack.point, side).normalized;
+        if (front && back && right && left)
+            normal = Vector3.Cross(frontHit.point - backHit.point, rightHit.point - leftHit.point).normalized;
+        else if (front && back && centre)
+            normal = Vector3.Cross(frontHit.point - backHit.point, side).normalized;
         if (normal.y < 0f) normal = -normal; // keep it pointing up
         // Tilt is capped at 35 degrees from up.
         return Vector3.RotateTowards(Vector3.up, normal, 35f * Mathf.Deg2Rad, 0f);
