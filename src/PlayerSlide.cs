@@ -328,12 +328,12 @@ public class PlayerSlide : MonoBehaviour
             groundForced = SlideConfig.ForceSlideTag.Value != "" && groundHit.collider.tag == SlideConfig.ForceSlideTag.Value;
             for (Transform t = groundHit.collider.transform; t != null && !groundForced && marker != ""; t = t.parent)
                 groundForced = t.name.IndexOf(marker, StringComparison.OrdinalIgnoreCase) >= 0;
-            var roomSurface = groundHit.collider.GetComponentInParent<ForceSlideSurface>();
+            var forceSurface = groundHit.collider.GetComponentInParent<ForceSlideSurface>();
             // ForceSlideSurface is checked last, so its minSpeed overrides the configured one.
-            if (roomSurface != null && roomSurface.enabled)
+            if (forceSurface != null && forceSurface.enabled)
             {
                 groundForced = true;
-                groundMinSpeed = roomSurface.minSpeed;
+                groundMinSpeed = forceSurface.minSpeed;
             }
         }
         isForced = groundForced || Time.time < forcedEndTime;
@@ -429,10 +429,10 @@ public class PlayerSlide : MonoBehaviour
         slideTime += dt;
         Vector3 pos = transform.position;
 
-        bool groundData = Physics.Raycast(pos + Vector3.up * 0.4f, Vector3.down, out groundHit, 1f, groundMask, QueryTriggerInteraction.Ignore);
-        Vector3 onSurfaceNormal = groundData ? groundHit.normal : Vector3.up;
+        bool groundFound = Physics.Raycast(pos + Vector3.up * 0.4f, Vector3.down, out groundHit, 1f, groundMask, QueryTriggerInteraction.Ignore);
+        Vector3 onSurfaceNormal = groundFound ? groundHit.normal : Vector3.up;
 
-        if (groundData)
+        if (groundFound)
         {
             // Grip eases toward the surface at 6 per second, so crossing surfaces doesn't change
             // it instantly.
@@ -440,7 +440,7 @@ public class PlayerSlide : MonoBehaviour
             gripSlope = Mathf.Lerp(gripSlope, Grip(SlideConfig.SurfaceSlopeGain), dt * 6);
         }
 
-        airTime = (groundData || player.thisController.isGrounded) ? 0f : airTime + dt;
+        airTime = (groundFound || player.thisController.isGrounded) ? 0f : airTime + dt;
         if (airTime > SlideConfig.MaxAirTime.Value)
         {
             EndSlide(false);
@@ -456,19 +456,19 @@ public class PlayerSlide : MonoBehaviour
         float burnt = 1f - Mathf.Clamp01(player.sprintMeter / SlideConfig.ExhaustedBelow.Value);
 
         // gravity along the ground's slope
-        Vector3 n = groundData ? GetGroundNormal() : Vector3.up;
+        Vector3 n = groundFound ? GetGroundNormal() : Vector3.up;
         // The horizontal part of the normal points downhill, and its length is the sine of the
         // slope. Example: a 30 degree slope gives 0.5. GetGroundNormal caps tilt at 35 degrees, so
         // this never exceeds about 0.57.
         Vector3 tilt = new Vector3(n.x, 0f, n.z);
         float steepness = tilt.magnitude;
-        float goingIn = 0f;
+        float alongDownhill = 0f;
         // Below 0.03, about 1.7 degrees, the ground counts as flat.
         if (steepness > 0.03f) {
-            goingIn = Vector3.Dot(velocity.normalized, tilt / steepness);
-            // goingIn >= 0 means moving downhill or across. The uphill branch also adds along the
-            // downhill direction, which works against uphill travel.
-            if (goingIn >= 0f) velocity += tilt * SlideConfig.DownhillAcceleration.Value * gripSlope * Mathf.Lerp(1f, SlideConfig.ExhaustedSlopeGain.Value, burnt) / (1f + SlideConfig.WeightSlopeLoss.Value * Mathf.Pow(loadLevel, 1.2f)) * (slipped ? SlideConfig.SlipSlopeGain.Value : 1f) * dt;
+            alongDownhill = Vector3.Dot(velocity.normalized, tilt / steepness);
+            // alongDownhill >= 0 means moving downhill or across. The uphill branch also adds along
+            // the downhill direction, which works against uphill travel.
+            if (alongDownhill >= 0f) velocity += tilt * SlideConfig.DownhillAcceleration.Value * gripSlope * Mathf.Lerp(1f, SlideConfig.ExhaustedSlopeGain.Value, burnt) / (1f + SlideConfig.WeightSlopeLoss.Value * Mathf.Pow(loadLevel, 1.2f)) * (slipped ? SlideConfig.SlipSlopeGain.Value : 1f) * dt;
             else velocity += tilt * SlideConfig.UphillDeceleration.Value * (1f + loadLevel * SlideConfig.WeightUphill.Value) * dt;
         }
 
@@ -478,7 +478,7 @@ public class PlayerSlide : MonoBehaviour
         // friction, drag, brake
         float spd = velocity.magnitude;
         float friction = SlideConfig.MomentumLoss.Value * gripFriction * (1f + SlideConfig.WeightFriction.Value * Mathf.Pow(loadLevel, 1.6f)) * Mathf.Lerp(1f, SlideConfig.ExhaustedFriction.Value, burnt) * (slipped ? SlideConfig.SlipDrag.Value : 1f);
-        if (goingIn > 0.3f && steepness > 0.08f) friction *= Mathf.Lerp(SlideConfig.DownhillDrag.Value, 1f, Mathf.Clamp01(loadLevel)); // downhill drag eases off, less so when heavily loaded
+        if (alongDownhill > 0.3f && steepness > 0.08f) friction *= Mathf.Lerp(SlideConfig.DownhillDrag.Value, 1f, Mathf.Clamp01(loadLevel)); // downhill drag eases off, less so when heavily loaded
         friction += spd * SlideConfig.WeightSpeedDrag.Value * loadLevel + (KeyHeld(SlidingCompanyPlugin.BrakeKey.Value) ? SlideConfig.BrakeStrength.Value : 0f);
         // Load lowers the cap. Example: MaxSlideSpeed 20, WeightSpeedCap 0.5 and loadLevel 1 cap
         // speed at 13.33. Speed never goes below 0.
@@ -584,10 +584,10 @@ public class PlayerSlide : MonoBehaviour
                 side = lateral * (Vector3.Dot(to, lateral) >= 0 ? 1f : -1f) + travel * 0.5f;
                 Vector3 force = side.normalized * SlideConfig.PlayerKnockbackPower.Value * Mathf.Lerp(0.72f, 1.55f, Mathf.InverseLerp(SlideConfig.SlowBumpSpeed.Value, SlideConfig.MaxSlideSpeed.Value, spd));
                 // faster hits launch the victim higher
-                float header = Mathf.InverseLerp(SlideConfig.PlayerHitSpeed.Value, SlideConfig.PlayerHitSpeed.Value + 6f, spd);
+                float launch = Mathf.InverseLerp(SlideConfig.PlayerHitSpeed.Value, SlideConfig.PlayerHitSpeed.Value + 6f, spd);
                 // force has no y yet, so magnitude is horizontal. Example: a horizontal 10 gives y
-                // 5 at the slowest header and 22 at the fastest.
-                force.y = Mathf.Lerp(force.magnitude * 0.5f, 16f + force.magnitude * 0.6f, header);
+                // 5 at the slowest launch and 22 at the fastest.
+                force.y = Mathf.Lerp(force.magnitude * 0.5f, 16f + force.magnitude * 0.6f, launch);
                 Knockback((int)human.playerClientId, force);
                 player.movementAudio.PlayOneShot(shoveSfx);
                 WalkieTalkie.TransmitOneShotAudio(player.movementAudio, shoveSfx);
@@ -604,8 +604,8 @@ public class PlayerSlide : MonoBehaviour
             int count = Physics.OverlapSphereNonAlloc(pos + Vector3.up * 0.8f + travel * 0.55f, 0.75f, hitColliders, -1, QueryTriggerInteraction.Collide);
             for (int j = 0; j < count; j++)
             {
-                EnemyAICollisionDetect facet = hitColliders[j].GetComponentInParent<EnemyAICollisionDetect>();
-                EnemyAI enemy = facet != null ? facet.mainScript : hitColliders[j].GetComponentInParent<EnemyAI>();
+                EnemyAICollisionDetect collisionDetect = hitColliders[j].GetComponentInParent<EnemyAICollisionDetect>();
+                EnemyAI enemy = collisionDetect != null ? collisionDetect.mainScript : hitColliders[j].GetComponentInParent<EnemyAI>();
                 // Damage mode needs an enemy that can die, and stun mode one that can be stunned.
                 if (enemy == null || enemy.isEnemyDead || (enemyMode == "Damage" ? !enemy.enemyType.canDie : !enemy.enemyType.canBeStunned)) continue;
                 // The cooldown is set on the first collider, so an enemy with several colliders is
@@ -629,28 +629,28 @@ public class PlayerSlide : MonoBehaviour
         // keeps the controller in contact.
         CollisionFlags flags = player.thisController.Move(Vector3.ProjectOnPlane(velocity, onSurfaceNormal) * dt + Vector3.down * 2f * dt);
 
-        Vector3 sideways = transform.position - pos;
+        Vector3 moved = transform.position - pos;
         float dashed = spd * dt;
         bool wallAhead = Physics.SphereCast(pos + Vector3.up * 0.6f, 0.25f, travel, out RaycastHit wallHit, 0.45f + dashed, groundMask, QueryTriggerInteraction.Ignore);
         // Blocked means a wall cast ahead, or a side collision that moved us less than 35% of the
         // intended distance. Example: spd 10 and dt 0.02 give 0.2 m intended, so under 0.07 m of
         // horizontal movement counts as blocked.
-        if ((wallAhead || ((flags & CollisionFlags.Sides) != 0 && dashed > 0.001f && new Vector3(sideways.x, 0, sideways.z).magnitude < dashed * 0.35f)))
+        if ((wallAhead || ((flags & CollisionFlags.Sides) != 0 && dashed > 0.001f && new Vector3(moved.x, 0, moved.z).magnitude < dashed * 0.35f)))
         {
             Vector3 wallNormal = wallAhead ? new Vector3(wallHit.normal.x, 0, wallHit.normal.z) : -travel;
             // A floor-like normal has almost no horizontal part, so it is treated as a head-on
             // wedge.
             wallNormal = wallNormal.sqrMagnitude < 0.01f ? Vector3.zero : wallNormal.normalized;
             Vector3 impactPoint = wallAhead ? wallHit.point : pos + Vector3.up * 0.6f + travel * 0.4f;
-            // wallAngle is 1 head-on and 0 when sliding parallel, so impactSpeed keeps only the
-            // part of the speed into the wall. Example: 60 degrees off head-on gives 0.5, so 10
-            // m/s hits like 5.
-            float wallAngle = wallNormal != Vector3.zero ? Mathf.Clamp01(Vector3.Dot(travel, -wallNormal)) : 1f; // wedging straight on
+            // headOn is 1 for a head-on hit and 0 when sliding parallel, so impactSpeed keeps only
+            // the part of the speed into the wall. Example: 60 degrees off head-on gives 0.5, so
+            // 10 m/s hits like 5.
+            float headOn = wallNormal != Vector3.zero ? Mathf.Clamp01(Vector3.Dot(travel, -wallNormal)) : 1f; // wedging straight on
 
             // angle is 0 degrees head-on and 90 degrees when grazing, which is the scale the
             // bounce thresholds use.
-            float angle = Mathf.Acos(wallAngle) * Mathf.Rad2Deg;
-            float impactSpeed = spd * wallAngle;
+            float angle = Mathf.Acos(headOn) * Mathf.Rad2Deg;
+            float impactSpeed = spd * headOn;
             float hitSpeed = 0f;
             // without a cast hit, look a little further for what blocked us
             if (!wallAhead) Physics.SphereCast(pos + Vector3.up * 0.6f, 0.3f, travel, out wallHit, 1.2f, groundMask, QueryTriggerInteraction.Ignore);
@@ -700,7 +700,7 @@ public class PlayerSlide : MonoBehaviour
                 // A 6 cm nudge off the wall keeps the next frame from detecting the same contact
                 // again.
                 player.thisController.Move(wallNormal * 0.06f);
-                bumpVelocity += Mathf.Lerp(0.15f, 0.6f, wallAngle) * SlideConfig.ImpactShake.Value;
+                bumpVelocity += Mathf.Lerp(0.15f, 0.6f, headOn) * SlideConfig.ImpactShake.Value;
                 slideSFXAudio.PlayOneShot(dragFootSFX[Random.Range(0, dragFootSFX.Length)], 0.5f * SlidingCompanyPlugin.SlideVolume.Value);
             }
             else if (doorResult == 0)
@@ -714,11 +714,11 @@ public class PlayerSlide : MonoBehaviour
 
             // hits hurt once faster than running speed
             float damageFrom = Mathf.Max(SlideConfig.DamageStartSpeed.Value, SlideConfig.DamageVsRunSpeed.Value * RunSpeed());
-            float damageAt1 = damageFrom + Mathf.Max(1f, SlideConfig.LightHitSpeed.Value - SlideConfig.DamageStartSpeed.Value);
+            float lightHitEnd = damageFrom + Mathf.Max(1f, SlideConfig.LightHitSpeed.Value - SlideConfig.DamageStartSpeed.Value);
             if (hitSpeed >= damageFrom)
             {
-                float damage = hitSpeed < damageAt1 ? Mathf.Lerp(SlideConfig.LightHitMinDamage.Value, SlideConfig.LightHitMaxDamage.Value, Mathf.InverseLerp(damageFrom, damageAt1, hitSpeed)) :
-                    Mathf.LerpUnclamped(SlideConfig.LightHitMaxDamage.Value, SlideConfig.UltraHitDamage.Value, (hitSpeed - damageAt1) / (Mathf.Max(SlideConfig.UltraHitSpeed.Value, damageAt1 + 2f) - damageAt1));
+                float damage = hitSpeed < lightHitEnd ? Mathf.Lerp(SlideConfig.LightHitMinDamage.Value, SlideConfig.LightHitMaxDamage.Value, Mathf.InverseLerp(damageFrom, lightHitEnd, hitSpeed)) :
+                    Mathf.LerpUnclamped(SlideConfig.LightHitMaxDamage.Value, SlideConfig.UltraHitDamage.Value, (hitSpeed - lightHitEnd) / (Mathf.Max(SlideConfig.UltraHitSpeed.Value, lightHitEnd + 2f) - lightHitEnd));
                 HurtSelf(Mathf.RoundToInt(damage));
             }
 
