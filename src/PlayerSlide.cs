@@ -1194,19 +1194,19 @@ public class PlayerSlide : MonoBehaviour
         if (!touchingGround && !landing) return;
 
         float speed = velocity.magnitude;
-        Vector3 backwards = velocity.sqrMagnitude > 0.01f ? velocity.normalized : transform.forward;
-        Vector3 sideways = Vector3.Cross(Vector3.up, backwards);
+        Vector3 travel = velocity.sqrMagnitude > 0.01f ? velocity.normalized : transform.forward;
+        Vector3 sideways = Vector3.Cross(Vector3.up, travel);
         float density = dustDensity[(int)currentSurface];
 
-        ParticleSystem dusting = SlidingCompanyPlugin.dustParticles[(int)currentSurface];
+        ParticleSystem dust = SlidingCompanyPlugin.dustParticles[(int)currentSurface];
         ParticleSystem bits = null;
-        float bitDensity = 0.5f, bitSpeed = 1f, bitSideSpread = 0.5f, bitSpread = 0.95f;
+        float bitDensity = 0.5f, bitSpeed = 1f, bitCarryMin = 0.5f, bitCarryMax = 0.95f;
         switch (currentSurface)
         {
             case SlideSurface.Metal:
-                // Negative spreads throw sparks against travel, while other bits carry along with
+                // Negative carries throw sparks against travel, while other bits carry along with
                 // it.
-                bits = SlidingCompanyPlugin.sparkParticle; bitSpeed = 2.5f; bitSideSpread = -0.4f; bitSpread = -0.1f;
+                bits = SlidingCompanyPlugin.sparkParticle; bitSpeed = 2.5f; bitCarryMin = -0.4f; bitCarryMax = -0.1f;
                 break;
             case SlideSurface.Wood:
                 bits = SlidingCompanyPlugin.splinterParticle; bitDensity = 1.0f; bitSpeed = 1.5f;
@@ -1219,10 +1219,10 @@ public class PlayerSlide : MonoBehaviour
         for (int j = 0; j < dustBones.Length; j++)
         {
             Vector3 footPosition = dustBones[j].position;
-            if (!Physics.Raycast(footPosition + Vector3.up * 0.3f, Vector3.down, out RaycastHit spray, 0.55f, groundMask, QueryTriggerInteraction.Ignore)) continue;
-            if (footPosition.y - spray.point.y > 0.2f) continue; // that bone is off the ground
+            if (!Physics.Raycast(footPosition + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 0.55f, groundMask, QueryTriggerInteraction.Ignore)) continue;
+            if (footPosition.y - ground.point.y > 0.2f) continue; // that bone is off the ground
             // nearness is 1 at contact and 0 at 0.2 m.
-            float nearness = Mathf.Clamp01(1f - (footPosition.y - spray.point.y) / 0.2f); // bones closer to the ground kick up more
+            float nearness = Mathf.Clamp01(1f - (footPosition.y - ground.point.y) / 0.2f); // bones closer to the ground kick up more
 
             // Fractions carry over. Example: speed 10, dt 0.02, nearness 1 and density 1 give 0.6
             // per frame, about one particle every other frame.
@@ -1231,9 +1231,9 @@ public class PlayerSlide : MonoBehaviour
             dustAccumulated[j] -= (int)dustAccumulated[j];
             for (int k = 0; k < count; k++)
             {
-                emit.position = spray.point + Vector3.up * 0.04f + sideways * Random.Range(-0.08f, 0.08f) + backwards * Random.Range(-0.05f, 0.05f); // contact point, not in foot
-                emit.velocity = -backwards * speed * Random.Range(0.05f, 0.18f) + sideways * Random.Range(-0.6f, 0.6f) + Vector3.up * Random.Range(0.2f, 0.9f) * (0.5f + nearness);
-                dusting.Emit(emit, 1);
+                emit.position = ground.point + Vector3.up * 0.04f + sideways * Random.Range(-0.08f, 0.08f) + travel * Random.Range(-0.05f, 0.05f); // contact point, not in foot
+                emit.velocity = -travel * speed * Random.Range(0.05f, 0.18f) + sideways * Random.Range(-0.6f, 0.6f) + Vector3.up * Random.Range(0.2f, 0.9f) * (0.5f + nearness);
+                dust.Emit(emit, 1);
             }
 
             if (bits == null) continue;
@@ -1242,8 +1242,8 @@ public class PlayerSlide : MonoBehaviour
             bitsAccumulated[j] -= (int)bitsAccumulated[j];
             for (int k = 0; k < count; k++)
             {
-                emit.position = spray.point + Vector3.up * 0.1f + sideways * Random.Range(-0.08f, 0.08f);
-                emit.velocity = backwards * speed * Random.Range(bitSideSpread, bitSpread) + (sideways * Random.Range(-1.2f, 1.2f) + Vector3.up * Random.Range(0.8f, 2.6f)) * bitSpeed;
+                emit.position = ground.point + Vector3.up * 0.1f + sideways * Random.Range(-0.08f, 0.08f);
+                emit.velocity = travel * speed * Random.Range(bitCarryMin, bitCarryMax) + (sideways * Random.Range(-1.2f, 1.2f) + Vector3.up * Random.Range(0.8f, 2.6f)) * bitSpeed;
                 bits.Emit(emit, 1);
             }
         }
