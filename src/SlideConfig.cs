@@ -327,7 +327,7 @@ public class SlideConfig : SyncedConfig2<SlideConfig>
 
         // Columns are Friction, SlopeGain, EntrySpeed and Roughness, in that order. These are
         // defaults only, because BindSyncedEntry keeps any value already saved in the config file.
-        float[,] friction = {
+        float[,] surfaceDefaults = {
             { 1.0f, 1.0f, 1.00f, 0.6f },
             { 1.45f, 0.8f, 0.93f, 0.85f },
             { 2.1f, 0.6f, 0.85f, 1.0f },
@@ -348,10 +348,10 @@ public class SlideConfig : SyncedConfig2<SlideConfig>
         string[] names = System.Enum.GetNames(typeof(SlideSurface));
         for (int i = 0; i < names.Length; i++)
         {
-            SurfaceFriction[i] = cfg.BindSyncedEntry("Surface." + names[i], "Friction", friction[i, 0], "Multiplier on speed lost per second.");
-            SurfaceSlopeGain[i] = cfg.BindSyncedEntry("Surface." + names[i], "SlopeGain", friction[i, 1], "Multiplier on downhill speed gain.");
-            SurfaceEntrySpeed[i] = cfg.BindSyncedEntry("Surface." + names[i], "EntrySpeed", friction[i, 2], "Multiplier on the speed you keep when you drop into a slide.");
-            SurfaceRoughness[i] = cfg.BindSyncedEntry("Surface." + names[i], "Roughness", friction[i, 3], "How much this surface shakes and bumps you.");
+            SurfaceFriction[i] = cfg.BindSyncedEntry("Surface." + names[i], "Friction", surfaceDefaults[i, 0], "Multiplier on speed lost per second.");
+            SurfaceSlopeGain[i] = cfg.BindSyncedEntry("Surface." + names[i], "SlopeGain", surfaceDefaults[i, 1], "Multiplier on downhill speed gain.");
+            SurfaceEntrySpeed[i] = cfg.BindSyncedEntry("Surface." + names[i], "EntrySpeed", surfaceDefaults[i, 2], "Multiplier on the speed you keep when you drop into a slide.");
+            SurfaceRoughness[i] = cfg.BindSyncedEntry("Surface." + names[i], "Roughness", surfaceDefaults[i, 3], "How much this surface shakes and bumps you.");
             // These four Adds put the array entries into the synced set. Without them the surface
             // values would be bound locally but not sent to clients.
             EntryContainer.Add(SurfaceFriction[i].BoxedEntry.ToSyncedEntryIdentifier(), SurfaceFriction[i]);

@@ -84,8 +84,8 @@ public class SlidingCompanyPlugin : BaseUnityPlugin
     {
         // Each call makes one live copy that survives scene loads. Its component is read from the
         // root object only, so a prefab without T on the root returns null.
-        GameObject prefab = Instantiate(bundle.LoadAsset<GameObject>(name));
-        DontDestroyOnLoad(prefab);
-        return prefab.GetComponent<T>();
+        GameObject spawned = Instantiate(bundle.LoadAsset<GameObject>(name));
+        DontDestroyOnLoad(spawned);
+        return spawned.GetComponent<T>();
     }
 }
