@@ -379,7 +379,7 @@ public class PlayerSlide : MonoBehaviour
                 Vector3 flat = new Vector3(measuredVelocity.x, 0, measuredVelocity.z);
                 // The chance is per second, scaled by frame time. Example: 0.5 per second at 60
                 // fps is about 0.0083 per frame.
-                if (flat.magnitude >= SlideConfig.MinStartSpeed.Value && Random.value < SlideConfig.TripChancePerSecond.Value * Time.deltaTime) StartSlide(new Vector3(measuredVelocity.x, 0, measuredVelocity.z), true, true);
+                if (flat.magnitude >= SlideConfig.MinStartSpeed.Value && Random.value < SlideConfig.TripChancePerSecond.Value * Time.deltaTime) StartSlide(flat, true, true);
             }
             return;
         }
@@ -635,7 +635,7 @@ public class PlayerSlide : MonoBehaviour
         // Blocked means a wall cast ahead, or a side collision that moved us less than 35% of the
         // intended distance. Example: spd 10 and dt 0.02 give 0.2 m intended, so under 0.07 m of
         // horizontal movement counts as blocked.
-        if ((wallAhead || ((flags & CollisionFlags.Sides) != 0 && dashed > 0.001f && new Vector3(moved.x, 0, moved.z).magnitude < dashed * 0.35f)))
+        if (wallAhead || ((flags & CollisionFlags.Sides) != 0 && dashed > 0.001f && new Vector3(moved.x, 0, moved.z).magnitude < dashed * 0.35f))
         {
             Vector3 wallNormal = wallAhead ? new Vector3(wallHit.normal.x, 0, wallHit.normal.z) : -travel;
             // A floor-like normal has almost no horizontal part, so it is treated as a head-on
@@ -1112,7 +1112,7 @@ public class PlayerSlide : MonoBehaviour
         if (sliding != wasSliding)
         {
             // play the slide-out unless the local player jumped out of the slide
-            ChangeClip(sliding ? slideIn : localPlayer && lastSlideEndedWithJump ? (AnimationClip)null : slideOut);
+            ChangeClip(sliding ? slideIn : localPlayer && lastSlideEndedWithJump ? null : slideOut);
             wasSliding = sliding;
         }
         clipTime += dt;

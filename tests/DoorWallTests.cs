@@ -113,7 +113,7 @@ public class DoorWallTests
     public void GlancingHitsBounceAndHeadOnHitsCrashAndHurt()
     {
         var host = SlideAt(9f, 45f);
-        var wall = Host.Box("Wall", "Concrete", new Vector3(2.5f, 1.25f, 0), new Vector3(1, 2.5f, 40));
+        Host.Box("Wall", "Concrete", new Vector3(2.5f, 1.25f, 0), new Vector3(1, 2.5f, 40));
         host.Frames(15);
         Assert.True(host.Slide.sliding);
         Assert.True(host.Slide.velocity.x < 0f);
